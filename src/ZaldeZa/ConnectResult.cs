@@ -1,0 +1,16 @@
+namespace ZaldeZa
+{
+    /// <summary>
+    /// 连接结果
+    /// </summary>
+    public enum ConnectResult
+    {
+        init,
+        success,
+        failed,
+        nopassword,
+        notfound,
+        error,
+        timeout
+    }
+}

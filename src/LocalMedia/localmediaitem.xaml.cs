@@ -366,7 +366,7 @@ namespace LocalMedia
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (audioViewMode != null)
-                            audioViewMode.AddItems(files);
+                            audioViewMode.AddItems(list);
                     }), System.Windows.Threading.DispatcherPriority.Normal);
                 }
             });
@@ -387,7 +387,7 @@ namespace LocalMedia
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (videoViewMode != null)
-                            videoViewMode.AddItems(files);
+                            videoViewMode.AddItems(list);
                     }), System.Windows.Threading.DispatcherPriority.Normal);
                 }
             });
@@ -406,7 +406,7 @@ namespace LocalMedia
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        imageViewMode.AddItems(files);
+                        imageViewMode.AddItems(list);
                     }), System.Windows.Threading.DispatcherPriority.Normal);
                 }
             });

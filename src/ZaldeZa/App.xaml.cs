@@ -50,9 +50,12 @@ namespace ZaldeZa
             if (mWindow == null)
             {
                 Current = this;
+                this.DispatcherUnhandledException += App_DispatcherUnhandledException;
                 // The resource comes from App.xaml. The "as" cast yields null if that key holds
                 // another type.
                 TransformScreenData = this.Resources["TransformScreenData"] as TransformScreenData;
+                WifiSettingData = this.Resources["WifiSettingData"] as WifiSettingData;
+                DongleSearchData = this.Resources["DongleSearchData"] as DongleSearchData;
                 mWindow = new MainWindow();
                 string onlineFile = null;
                 // Only the first command-line argument is passed on. With no arguments, Show

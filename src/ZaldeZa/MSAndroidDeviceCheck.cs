@@ -3,6 +3,8 @@ using System.Timers;
 
 namespace ZaldeZa
 {
+    public delegate void MonitorDevIsPlugEvent(MonitorDevIsPlugEventArgs e);
+
     public class MonitorDevIsPlugEventArgs : EventArgs
     {
         public bool IsPlug { set; get; }

@@ -729,7 +729,7 @@ namespace ZaldeZa
         /// On connect the media state is requested again. On disconnect the playing state is reset
         /// on the UI thread.
         /// </summary>
-        void SkyControl_OnConnectNotifyInfo(USBClassLibrary.TransformDevice dev, string connectinfo, bool isconnected)
+        void SkyControl_OnConnectNotifyInfo(TransformDevice dev, string connectinfo, bool isconnected)
         {
             if (isconnected)
             {

@@ -1,11 +1,7 @@
 using log4net;
-using Media;
-using Media.Client;
 using Newtonsoft.Json.Linq;
-using ZaldeZa.DataAction;
 using ZaldeZa.Media;
 using ZaldeZa.Media.Client;
-using ZaldeZa.Net.Common.Http;
 using ZaldeZa.ScreenCapture;
 using ZaldeZa.UserLogSystem;
 using ZaldeZa.Utils;

@@ -194,8 +194,7 @@ namespace ZaldeZa
                     return false;
                 else
                 {
-                    if (mWifiContextData.CurrentWifi != null)
-                        mWifiContextData.WifiSaveDevices.Remove(mWifiContextData.CurrentWifi);
+                    mWifiContextData.WifiSaveDevices.Remove(wifi);
                     return true; 
                 }
             }

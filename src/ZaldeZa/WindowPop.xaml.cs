@@ -64,7 +64,7 @@ namespace ZaldeZa
         {
             if (m_MainWindow == null)
             {
-                m_MainWindow = new MainWindow();
+                m_MainWindow = App.Current.MainWindow as MainWindow;
             }
             this.UpGradeRun = m_MainWindow.CheckRunningInstance(InstanceName, true);
             // A true result skips the launch and only closes the pop-up.
@@ -90,6 +90,7 @@ namespace ZaldeZa
         {
             WiFiWindow settingWindow = new WiFiWindow();
             settingWindow.Show();
+            instance = null;
             this.Close();
         }
     }

@@ -7,11 +7,9 @@ using System.Drawing.Imaging;
 using System.Text.RegularExpressions;
 using ZaldeZa.Media.Server;
 using System.Threading;
-using Microsoft.DirectX.DirectSound;
 using System.Security.Policy;
 using Control.Utils;
 using Control;
-using ZaldeZa.Control;
 namespace ZaldeZa.DeviceUtil
 {
     public class SkyMediaControl

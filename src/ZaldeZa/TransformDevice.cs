@@ -27,16 +27,18 @@ namespace ZaldeZa
             return device != null && device.TYPE == "TV";
         }
 
+        /// <summary>
+        /// 同一地址、同一名称即同一设备（设备库与 WLAN 扫描可能各找到一次）
+        /// </summary>
         public override bool Equals(object obj)
         {
             TransformDevice other = obj as TransformDevice;
-            return other != null && IP == other.IP && NAME == other.NAME && MAC == other.MAC
-                && TYPE == other.TYPE && WeiXinType == other.WeiXinType && SUPPORT_OP == other.SUPPORT_OP;
+            return other != null && IP == other.IP && NAME == other.NAME;
         }
 
         public override int GetHashCode()
         {
-            return (IP + "|" + NAME + "|" + MAC + "|" + TYPE).GetHashCode();
+            return (IP + "|" + NAME).GetHashCode();
         }
 
         public override string ToString()

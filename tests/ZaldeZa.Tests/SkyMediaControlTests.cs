@@ -11,16 +11,21 @@ namespace ZaldeZa.Tests
         private static readonly string[] Dongle = { "127.0.0.2", "Dongle-12345", "00:11:22:33:44:55", "DONGLE", "7", "SOURCE_SD:SOURCE_HD" };
         private static readonly string[] Box = { "127.0.0.3", "Box", "66:77:88:99:AA:BB", "BOX", "1" };
 
-        private static TransformDevice Device(string[] f)
+        private static string[] Record(string[] f)
         {
-            return new TransformDevice { IP = f[0], NAME = f[1], MAC = f[2], TYPE = f[3], SUPPORT_OP = int.Parse(f[4]) };
+            return new[] { f[0], f[1], f[2], f[3], f[4] };
+        }
+
+        private static string[] Fields(TransformDevice d)
+        {
+            return new[] { d.IP, d.NAME, d.MAC, d.TYPE, d.SUPPORT_OP.ToString() };
         }
 
         [Fact]
         public void SearchFindsEachDeviceOnTheNetwork()
         {
             ControlServer.SetNetwork(Dongle, Box);
-            Assert.Equal(new[] { Device(Dongle), Device(Box) }, SkyMediaControl.GetInstance().SearchDevice());
+            Assert.Equal(new[] { Record(Dongle), Record(Box) }, SkyMediaControl.GetInstance().SearchDevice().ConvertAll(Fields));
         }
 
         [Fact]
@@ -47,8 +52,8 @@ namespace ZaldeZa.Tests
             control.OnConnectNotifyInfo += handler;
             TransformDevice device = control.connectDeviceByIp("127.0.0.2");
             control.OnConnectNotifyInfo -= handler;
-            Assert.Equal(Device(Dongle), device);
-            Assert.Equal(new[] { Device(Dongle) }, notified);
+            Assert.Equal(Record(Dongle), Fields(device));
+            Assert.Equal(new[] { Record(Dongle) }, notified.ConvertAll(Fields));
         }
 
         [Fact]

@@ -107,11 +107,9 @@ namespace ZaldeZa.Media
                     byte[] data = udp.Receive(ref sender);
                     OnMessageArrived(sender, Message.Parse(data));
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
-                }
-                catch (ObjectDisposedException)
-                {
+                    // 端口关闭时接收失败，循环随之结束
                 }
             }
         }

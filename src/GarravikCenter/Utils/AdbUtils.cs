@@ -8,7 +8,7 @@ namespace GarravikCenter.Utils
     {
         /// <summary>
         /// 执行adb命令：输出逐行交给 onLine，错误逐行交给 onErrorLine，返回输出；
-        /// adb无法运行时返回 "failedException"
+        /// adb无法运行或命令失败（如未连接设备）时返回 "failedException"
         /// </summary>
         public static string AdbCmd(string args, Action<string> onLine, Action<string> onErrorLine)
         {
@@ -44,6 +44,10 @@ namespace GarravikCenter.Utils
                         }
                     }
                     process.WaitForExit();
+                    if (process.ExitCode != 0)
+                    {
+                        return "failedException";
+                    }
                 }
             }
             catch (Exception)

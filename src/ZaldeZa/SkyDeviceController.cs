@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using com.brasator.http;
 using ZaldeZa.DeviceUtil;
 using ZaldeZa.Media;
 using ZaldeZa.Media.Client;
@@ -49,7 +50,7 @@ namespace ZaldeZa
             IPAddress local;
             try
             {
-                local = LocalAddressTo(SkyControl.RemoteIP);
+                local = HttpServer.LocalAddressTo(SkyControl.RemoteIP, RtspServer.RtspPort);
                 server.Start();
             }
             catch (SocketException e)
@@ -118,18 +119,6 @@ namespace ZaldeZa
         {
             mData.TransformConnectState = msg == null ? DeviceConnectState.unconnected : DeviceConnectState.failed;
             handler(this, new OnClientInfoEventArgs(info, msg));
-        }
-
-        /// <summary>
-        /// 本机连到 remoteIp 所用的地址
-        /// </summary>
-        private static IPAddress LocalAddressTo(string remoteIp)
-        {
-            using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-            {
-                socket.Connect(IPAddress.Parse(remoteIp), RtspServer.RtspPort);
-                return ((IPEndPoint)socket.LocalEndPoint).Address;
-            }
         }
     }
 }

@@ -80,15 +80,22 @@ namespace com.brasator.http
         }
 
         /// <summary>
-        /// 用本机能到达remoteIp的地址拼出文件的URL（UDP连接只选路由，不发包）
+        /// 用本机能到达remoteIp的地址拼出文件的URL
         /// </summary>
         public string getUrl(string remoteIp, string encodedPath)
+        {
+            return String.Format("http://{0}:{1}/{2}", LocalAddressTo(remoteIp, port), port, encodedPath);
+        }
+
+        /// <summary>
+        /// 本机连到 remoteIp 所用的地址（UDP连接只选路由，不发包）
+        /// </summary>
+        public static IPAddress LocalAddressTo(string remoteIp, int port)
         {
             using (Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
             {
                 probe.Connect(IPAddress.Parse(remoteIp), port);
-                IPAddress local = ((IPEndPoint)probe.LocalEndPoint).Address;
-                return String.Format("http://{0}:{1}/{2}", local, port, encodedPath);
+                return ((IPEndPoint)probe.LocalEndPoint).Address;
             }
         }
     }

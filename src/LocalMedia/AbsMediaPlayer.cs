@@ -152,7 +152,7 @@ namespace LocalMedia
                                 // The path is URL-encoded as UTF-8 so spaces, backslashes and
                                 // non-ASCII names survive inside the URL.
                                 string filepath = HttpUtility.UrlEncode(media.FilePath, System.Text.Encoding.UTF8);
-                                string url = httpServer.getUrl(SkyControl.RemoteIP, filepath);
+                                string url = httpServer.getUrl(TransformDevice.IsTv(CurrentDevice) ? CurrentDevice.IP : SkyControl.RemoteIP, filepath);
                                 this.push(media, url);
                             }
                             else

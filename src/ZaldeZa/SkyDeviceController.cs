@@ -96,10 +96,19 @@ namespace ZaldeZa
             player.FrameArrived += frame => mData.Picture = frame;
             player.Closed += error =>
             {
+                if (mPlayer != null && mPlayer != player)
+                {
+                    return; // 已被新的接收取代
+                }
                 mData.Picture = null;
                 Report(handler, error == null ? IEventListener.MediaEvent.RECV_FINISH : IEventListener.MediaEvent.CONNECT_ERROR, error);
             };
+            var running = mPlayer;
             mPlayer = player;
+            if (running != null)
+            {
+                running.Close(); // 新的接收先结束正在运行的接收
+            }
             player.Open(SkyControl.RemoteIP, RtspServer.RtspPort);
         }
 

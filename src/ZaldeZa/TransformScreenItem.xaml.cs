@@ -376,6 +376,8 @@ namespace ZaldeZa
         void mFloatWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Closing the float window also closes the full-screen window, so none is left open.
+            // A closed window cannot be shown again, so the next receive builds a new one.
+            mFloatWindow = null;
             if (this.mRenderWindow != null)
             {
                 this.mRenderWindow.Close();

@@ -48,6 +48,16 @@ namespace USBClassLibrary
         [DllImport("user32.dll")]
         private static extern bool UnregisterDeviceNotification(IntPtr handle);
 
+        private const int CM_GETIDLIST_FILTER_ENUMERATOR = 0x1;
+        private const int CM_GETIDLIST_FILTER_PRESENT = 0x100;
+        private const int CR_SUCCESS = 0;
+
+        [DllImport("cfgmgr32.dll", CharSet = CharSet.Unicode)]
+        private static extern int CM_Get_Device_ID_List_Size(out int length, string filter, int flags);
+
+        [DllImport("cfgmgr32.dll", CharSet = CharSet.Unicode)]
+        private static extern int CM_Get_Device_ID_List(string filter, [Out] char[] buffer, int length, int flags);
+
         /// <summary>
         /// 注册/注销窗口的设备插拔通知
         /// </summary>
@@ -103,9 +113,44 @@ namespace USBClassLibrary
         {
             string id = string.Format("VID_{0:X4}&PID_{1:X4}", vid, pid);
             string iface = mi.HasValue ? string.Format("&MI_{0:X2}", mi.Value) : "";
+            string[] present = PresentUSBDevices();
+            if (present != null)
+            {
+                return Array.Exists(present, device => device.Contains(id + iface));
+            }
             lock (attachedDevices)
             {
                 return attachedDevices.Exists(path => path.Contains(id + iface));
+            }
+        }
+
+        /// <summary>
+        /// 当前存在的 USB 设备实例 ID；无此 API（非 Windows）或查询失败时为 null
+        /// </summary>
+        private static string[] PresentUSBDevices()
+        {
+            const int flags = CM_GETIDLIST_FILTER_ENUMERATOR | CM_GETIDLIST_FILTER_PRESENT;
+            try
+            {
+                int length;
+                if (CM_Get_Device_ID_List_Size(out length, "USB", flags) != CR_SUCCESS)
+                {
+                    return null;
+                }
+                char[] buffer = new char[length];
+                if (CM_Get_Device_ID_List("USB", buffer, length, flags) != CR_SUCCESS)
+                {
+                    return null;
+                }
+                return new string(buffer).ToUpperInvariant().Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+            catch (DllNotFoundException)
+            {
+                return null;
+            }
+            catch (EntryPointNotFoundException)
+            {
+                return null;
             }
         }
     }

@@ -32,9 +32,8 @@ namespace SkyPush
                 catch (Exception)
                 {
                 }
-                foreach (string line in lines)
+                foreach (string url in string.Join(" ", lines).Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    string url = line.Trim();
                     Uri uri;
                     if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                     {

@@ -169,7 +169,8 @@ namespace LocalMedia
                         }
                     });
                 }
-                Thread thread = new Thread(ThreadStart);
+                // Errors on the worker thread are ignored there, as the outer catch cannot see them.
+                Thread thread = new Thread(() => { try { ThreadStart(); } catch (Exception) { } });
                 thread.IsBackground = true;
                 thread.Start();
             }

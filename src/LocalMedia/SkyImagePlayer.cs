@@ -23,6 +23,8 @@ namespace LocalMedia
         public void AutoPlay(bool enable = true)
         {
             this.IsAutoPlay = enable;
+            // Removed first, so each enable leaves exactly one handler on the server.
+            httpServer.OnHttpConnectionFinished -= new OnConnectionFinished(httpServer_OnHttpConnectionFinished);
             if (IsAutoPlay)
             {
                 httpServer.OnHttpConnectionFinished += new OnConnectionFinished(httpServer_OnHttpConnectionFinished);

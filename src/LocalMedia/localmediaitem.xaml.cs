@@ -29,6 +29,7 @@ namespace LocalMedia
     {
         SkyMediaControl SkyControl;
         HttpServer httpServer = null;
+        Thread initThread;
         //节目类型
         private Byte _DonglePlayingType;
         /// <summary>
@@ -186,15 +187,17 @@ namespace LocalMedia
             myFolderChooser.Click += FolderChosser_Click;
             myFileChooser.Click += myFileChooser_Click;
             // The control and the HTTP server are set up off the UI thread. SkyControl and
-            // httpServer are assigned only when this thread reaches them.
-            new Thread(() =>
+            // httpServer are assigned only when this thread reaches them, so their users join it
+            // first.
+            initThread = new Thread(() =>
             {
                 InitMediaControl();
 
                 httpServer = new HttpServer();
                 httpServer.Start();
             })
-            { IsBackground = true }.Start();
+            { IsBackground = true };
+            initThread.Start();
 
             this.Loaded += LocalMediaItem_Loaded;
             this.Unloaded += LocalMediaItem_Unloaded;
@@ -211,6 +214,7 @@ namespace LocalMedia
             volume.IsChecked = (0 == value);
             new Thread(() =>
             {
+                initThread.Join();
                 SkyControl.pushSetVolume(value);
             }) { IsBackground = true }.Start();
         }
@@ -589,6 +593,7 @@ namespace LocalMedia
             (ImagePlayer as SkyImagePlayer).AutoPlay(IsAutoPlayer);
             new Thread(() =>
             {
+                initThread.Join();
                 SkyControl.pushStop();
             }).Start();
         }
@@ -746,6 +751,20 @@ namespace LocalMedia
             });
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object o, RunWorkerCompletedEventArgs arg) =>
             {
+                // A failed clear leaves the stored items, so the list is filled from the store again.
+                if (arg.Error == null)
+                    return;
+                if (type == 1)
+                {
+                    BackgroundWorker loader = new BackgroundWorker();
+                    loader.DoWork += new DoWorkEventHandler(worker_DoWork);
+                    loader.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+                    loader.RunWorkerAsync();
+                }
+                else if (type == 2)
+                    LoadAudios();
+                else
+                    LoadVideos();
             });
             worker.RunWorkerAsync();
         }
@@ -825,6 +844,7 @@ namespace LocalMedia
         {
                 new Thread(() =>
                 {
+                    initThread.Join();
                     SkyControl.pushStop();
                 }).Start();
                 progress.Value = 0;
@@ -849,6 +869,7 @@ namespace LocalMedia
         {
             new Thread(() =>
             {
+                initThread.Join();
                 SkyControl.pushParseOrResume();
             })
             { IsBackground = true }.Start();
@@ -942,6 +963,8 @@ namespace LocalMedia
         {
             if (SkyControl == null)
                 return;
+            // Detached first, so attaching again on each device change never doubles a handler.
+            RemoveListeners();
             SkyControl.OnPlayerNotifyCurrentInfo += SkyControl_OnPlayerNotifyCurrentInfo;
             SkyControl.OnPlayerNotifyInfo += SkyControl_OnPlayerNotifyInfo;
             SkyControl.OnConnectNotifyInfo += SkyControl_OnConnectNotifyInfo;
@@ -1120,12 +1143,14 @@ namespace LocalMedia
                 Action<int, int> a = new Action<int, int>(SetProgress);
                 this.Dispatcher.BeginInvoke(a, current, duration);
             }
-            // When fewer than 2000 ms remain and the type is 49, the next item is queued. For
-            // example, duration 185000 and current 183500 leave 1500, which triggers it.
-            if ((duration - current) < 2000)
+            // When fewer than 2000 ms of a known duration remain and the type is 49, the next item
+            // is queued once per track. For example, duration 185000 and current 183500 leave
+            // 1500, which triggers it. A later notification with more time left rearms it.
+            if (duration > 0 && (duration - current) < 2000)
             {
-                if (DonglePlayingType == 49)
+                if (DonglePlayingType == 49 && !IsNextQueued)
                 {
+                    IsNextQueued = true;
                     Dispatcher.BeginInvoke(
                         new Action(() =>
                         {
@@ -1133,7 +1158,12 @@ namespace LocalMedia
                         }));
                 }
             }
+            else if (duration > 0)
+            {
+                IsNextQueued = false;
+            }
         }
+        volatile bool IsNextQueued = false;
         /// <summary>
         /// 3,600,000 ms.
         /// </summary>
@@ -1256,6 +1286,7 @@ namespace LocalMedia
         {
             if (VideoPlayer == null)
             {
+                initThread.Join();
                 VideoPlayer = new SkyVideoPlayer(VideoListBox, httpServer, SkyControl);
                 VideoPlayer.CurrentDevice = this.currentDevice;
             }
@@ -1264,6 +1295,7 @@ namespace LocalMedia
         {
             if (AudioPlayer == null)
             {
+                initThread.Join();
                 AudioPlayer = new SkyAudioPlayer(AudioListBox, _musicPlayMode, httpServer, SkyControl);
                 AudioPlayer.CurrentDevice = this.currentDevice;
                 // The stored mode is read off the UI thread and applied through the dispatcher.
@@ -1289,6 +1321,7 @@ namespace LocalMedia
         {
             if (ImagePlayer == null)
             {
+                initThread.Join();
                 ImagePlayer = new SkyImagePlayer(_itemsControl, httpServer, SkyControl);
                 ImagePlayer.CurrentDevice = this.currentDevice;
             }

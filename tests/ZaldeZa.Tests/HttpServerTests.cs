@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -80,6 +81,41 @@ namespace ZaldeZa.Tests
                 Assert.Equal("bytes 100-999/1000", response.Headers["Content-Range"]);
                 Assert.Equal(content.Skip(100).ToArray(), Body(response));
             }
+        }
+
+        private static string RawStatusLine(HttpServer server, string path, params string[] segments)
+        {
+            Uri url = new Uri(server.getUrl("127.0.0.1", ""));
+            using (TcpClient client = new TcpClient("127.0.0.1", url.Port))
+            {
+                NetworkStream stream = client.GetStream();
+                stream.ReadTimeout = 5000;
+                segments[0] = "GET /" + HttpUtility.UrlEncode(path, Encoding.UTF8) + " HTTP/1.1\r\n" + segments[0];
+                foreach (string segment in segments)
+                {
+                    byte[] bytes = Encoding.ASCII.GetBytes(segment);
+                    stream.Write(bytes, 0, bytes.Length);
+                    Thread.Sleep(300);
+                }
+                StringBuilder line = new StringBuilder();
+                int b;
+                while ((b = stream.ReadByte()) > 0 && b != '\r')
+                {
+                    line.Append((char)b);
+                }
+                return line.ToString();
+            }
+        }
+
+        [Fact]
+        public void RangeHeader_IsReadFromLaterSegmentsAndOddHeaderLines()
+        {
+            string path = NewVideo(new byte[1000]);
+            HttpServer server = new HttpServer();
+            server.Start();
+            Assert.Equal("HTTP/1.1 206 Partial Content", RawStatusLine(server, path, "Host: 127.0.0.1\r\n", "Range: bytes=100-\r\n\r\n"));
+            Assert.Equal("HTTP/1.1 206 Partial Content", RawStatusLine(server, path,
+                "Host: 127.0.0.1:80\r\nX-Note\r\nAccept: a\r\nAccept: b\r\nRange: bytes=100-\r\n\r\n"));
         }
 
         [Fact]

@@ -30,8 +30,16 @@ this.client = client;
         public void ParseHeaders()
         {
             byte[] buffer = new byte[2048];
-            int recCount = client.Receive(buffer, 0, buffer.Length, SocketFlags.None);
-            String content = Encoding.UTF8.GetString(buffer,0,recCount);
+            // Reads until the blank line that ends the headers, which may come in several
+            // segments, or until the client closes.
+            MemoryStream received = new MemoryStream();
+            String content = "";
+            int recCount;
+            while (!content.Contains("\r\n\r\n") && (recCount = client.Receive(buffer, 0, buffer.Length, SocketFlags.None)) > 0)
+            {
+                received.Write(buffer, 0, recCount);
+                content = Encoding.UTF8.GetString(received.ToArray());
+            }
             StringReader sr = new StringReader(content);
             string strLine = sr.ReadLine();
             
@@ -50,8 +58,12 @@ this.client = client;
                 if (String.IsNullOrEmpty(strLine))
                     return;
                 Logcat.FileLog(strLine);
-                String[] paras = strLine.Split(new string[] { ":" }, StringSplitOptions.None);
-                Headers.Add(paras[0], paras[1].TrimStart(' '));
+                // Only the first colon ends the name; a line without one is skipped, and a
+                // repeated name keeps its last value.
+                String[] paras = strLine.Split(new string[] { ":" }, 2, StringSplitOptions.None);
+                if (paras.Length < 2)
+                    continue;
+                Headers[paras[0]] = paras[1].TrimStart(' ');
             }
         }
 

@@ -24,7 +24,7 @@ namespace local.media.utils
         {
             try
             {
-                // The bitmap is fully decoded and its read stream closed before File.Create
+                // The bitmap is fully decoded and its read stream closed before File.WriteAllBytes
                 // reopens the same path for writing.
                 BitmapImage sourceBitmap = LoadBitmap(orgin);
 
@@ -38,9 +38,10 @@ namespace local.media.utils
                 BitmapEncoder encoder = EncoderFactory.GetBitmapDecoder(orgin);
                 encoder.Frames.Add(BitmapFrame.Create(newbitmap));
 
-                System.IO.FileStream fileStream = System.IO.File.Create(orgin);
-                encoder.Save(fileStream);
-                fileStream.Close();
+                // Encoded in memory first, so a failing encoder leaves the file as it was.
+                MemoryStream memoryStream = new MemoryStream();
+                encoder.Save(memoryStream);
+                File.WriteAllBytes(orgin, memoryStream.ToArray());
             }
             catch (Exception) { }  
         }

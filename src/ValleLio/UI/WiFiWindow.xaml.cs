@@ -66,9 +66,9 @@ namespace ValleLio.UI
 
         string WPAstr = "network={{\n\tssid=\\\"{0}\\\"\n\tpsk=\\\"{1}\\\"\n}}\n";
 
-        string OPENstr = "network={{\n\tssid=\"{0}\"\n\tkey_mgmt=NONE\n\t}}\n";
+        string OPENstr = "network={{\n\tssid=\\\"{0}\\\"\n\tkey_mgmt=NONE\n\t}}\n";
 
-        string WEPstr = "network={{\n\tssid=\"{0}\"\n\tkey_mgmt=NONE\n\twep_key0=\"{1}\"\n\twep_tx_keyidx=0\n\t}}\n";
+        string WEPstr = "network={{\n\tssid=\\\"{0}\\\"\n\tkey_mgmt=NONE\n\twep_key0=\\\"{1}\\\"\n\twep_tx_keyidx=0\n\t}}\n";
 
         string SHELL = "shell \"echo 'update_config=1\nctrl_interface=wlan0\neapol_version=1\nfast_reauth=1\n{0}' > /data/misc/wifi/wpa_supplicant.conf\"";
 
@@ -116,27 +116,37 @@ namespace ValleLio.UI
         private void WifiListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             WifiMode mode = (sender as ListBox).SelectedItem as WifiMode;
+            if (mode == null)
+                return;
             Ssid = mode.Name;
+            setAutyType(mode.Mode);
             wifiPop.IsOpen = false;
         }
 
         void GetCurrentSSID()
         {
             Thread t = new Thread(() => {
-                WlanClient wlan = new WlanClient();
-                WlanClient.WlanInterface[] wlanInterfaceArray = wlan.Interfaces;
                 string ssidName = "";
                 string ssidMode = "";
-                foreach (WlanClient.WlanInterface wlanInterface in wlanInterfaceArray)
+                // Without a WLAN service or adapter the names stay empty, as with no connection.
+                try
                 {
-                    if (wlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
+                    WlanClient wlan = new WlanClient();
+                    WlanClient.WlanInterface[] wlanInterfaceArray = wlan.Interfaces;
+                    foreach (WlanClient.WlanInterface wlanInterface in wlanInterfaceArray)
                     {
-                        var connection = wlanInterface.CurrentConnection;
-                        ssidName = connection.profileName;
-                        var auth = connection.wlanSecurityAttributes.dot11AuthAlgorithm;
-                        ssidMode = GetAuthType(auth);
-                        break;
+                        if (wlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected)
+                        {
+                            var connection = wlanInterface.CurrentConnection;
+                            ssidName = connection.profileName;
+                            var auth = connection.wlanSecurityAttributes.dot11AuthAlgorithm;
+                            ssidMode = GetAuthType(auth);
+                            break;
+                        }
                     }
+                }
+                catch (Exception)
+                {
                 }
                 this.Dispatcher.Invoke(() =>
                 {
@@ -396,6 +406,8 @@ namespace ValleLio.UI
             this.Dispatcher.Invoke(() => {
                 watingText.Visibility = Visibility.Visible;
                 watingText.Content = "设置WiFi发生异常，请拔掉其它USB设备重试...";
+                btnCancel.IsEnabled = true;
+                btnConfirm.IsEnabled = true;
             });
             
         }

@@ -61,16 +61,17 @@ namespace ZaldeZa
                     //如果设备没有保存wifi 就显示输入密码窗口
                     if (connectresult == ConnectResult.nopassword)
                     {
+                        bool entered = false;
                         mView.Dispatcher.Invoke(new Action(() =>
                         {
                             inputpasswordwin = new InputPasswordWindow();
-                            if (true==inputpasswordwin.Show(device.NAME,ref wifiPassword).GetValueOrDefault())
-                            {
-                                connectresult = connectDeviceByWifi(device, wifiPassword);
-                            }
-                          
-                      
+                            entered = true==inputpasswordwin.Show(device.NAME,ref wifiPassword).GetValueOrDefault();
                         }));
+                        // Only the dialog runs on the UI thread; the connect stays on this thread.
+                        if (entered)
+                        {
+                            connectresult = connectDeviceByWifi(device, wifiPassword);
+                        }
                     }
                 }
                 else
@@ -157,7 +158,7 @@ namespace ZaldeZa
             {
                 client = new WlanClient();
             }
-            string profilexml = string.Format(TransformDevice.profilexml, ssid, password);
+            string profilexml = string.Format(TransformDevice.profilexml, System.Security.SecurityElement.Escape(ssid), System.Security.SecurityElement.Escape(password));
             try
             {
               

@@ -264,7 +264,8 @@ namespace ZaldeZa
 
             mView.Dispatcher.BeginInvoke(new Action(() =>
             {
-                List<TransformDevice> result = e.Result as List<TransformDevice>;
+                // A search that failed has no result to read.
+                List<TransformDevice> result = e.Error == null ? e.Result as List<TransformDevice> : null;
                 if (result == null)
                     return;
 
@@ -297,7 +298,7 @@ namespace ZaldeZa
         {
             ObservableCollection<TransformDevice> mdevices = mData.TransformDevices;
             IEnumerable<TransformDevice> mEnum = from x in mdevices
-                                                 where x.NAME.Equals(item.user_name)
+                                                 where x.NAME.Equals(item.NAME)
                                                  select x;
             if (mEnum.Count() == 0)
             {

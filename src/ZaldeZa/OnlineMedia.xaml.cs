@@ -1034,7 +1034,8 @@ namespace ZaldeZa
                     }
                     finally
                     {
-                        history.Dispose();
+                        if (history != null)
+                            history.Dispose();
                     }
                 }).Start();
                 return;

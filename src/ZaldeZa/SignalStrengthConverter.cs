@@ -34,6 +34,10 @@ namespace ZaldeZa
                 case "5":
                     this.SignalStrengthThumb = new BitmapImage(new Uri("/images/Signal5.png", UriKind.RelativeOrAbsolute));
                     break;
+
+                default:
+                    this.SignalStrengthThumb = null;
+                    break;
             }
 
             bm = this.SignalStrengthThumb;

@@ -10,11 +10,12 @@ namespace ZaldeZa
     public partial class TransformRecvWindow : Window
     {
         /// <summary>
-        /// Action codes passed to SkyControl. Key up and touch up share the value 1, and touch move
-        /// is 2.
+        /// Action codes passed to SkyControl. Key down and touch down share the value 0, key up
+        /// and touch up share 1, and touch move is 2.
         /// </summary>
         private int Key_Action_Down = 0;
         private int Key_Action_Up = 1;
+        private int Touch_Action_Down = 0;
         private int Touch_Action_Move = 2;
         private int Touch_Action_Up = 1;
         private SkyDeviceController mController;
@@ -61,10 +62,9 @@ namespace ZaldeZa
 
         private void renderImage_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            // This position is measured relative to the window and sent with the move action code
-            // (2).
-            var position = e.GetPosition(this);
-            SendSimulateTouchEvent(Touch_Action_Move, (float)position.X, (float)position.Y);
+            // Positions here are measured relative to the element that raised the event.
+            var position = e.GetPosition(sender as IInputElement);
+            SendSimulateTouchEvent(Touch_Action_Down, (float)position.X, (float)position.Y);
             
         }
 
@@ -87,6 +87,9 @@ namespace ZaldeZa
 
         private void renderImage_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
+            // A move is a touch only while the left button is held.
+            if (e.LeftButton != MouseButtonState.Pressed)
+                return;
             var position = e.GetPosition(sender as IInputElement);
             SendSimulateTouchEvent(Touch_Action_Move, (float)position.X, (float)position.Y);
         }

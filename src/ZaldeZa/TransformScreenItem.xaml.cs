@@ -61,9 +61,10 @@ namespace ZaldeZa
         private long startTime;
 
         /// <summary>
-        /// Action codes passed to simulate_TouchEvent. A release and a key release both use the
-        /// value 1.
+        /// Action codes passed to simulate_TouchEvent. A press is 0, and a release and a key release
+        /// both use the value 1.
         /// </summary>
+        private int Touch_Action_Down = 0;
         private int Touch_Action_Move = 2;
         private int Touch_Action_Up = 1;
         /// <summary>
@@ -271,6 +272,8 @@ namespace ZaldeZa
         {
             // Positions are relative to the image, in WPF units. No scaling is applied before
             // sending.
+            if (e.LeftButton != MouseButtonState.Pressed)
+                return;
             Point pos = e.GetPosition((sender as IInputElement));
             SendSimulateTouchEvent(Touch_Action_Move, (float)pos.X, (float)pos.Y);
         }
@@ -284,7 +287,7 @@ namespace ZaldeZa
         void renderImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Point pos = e.GetPosition(this.renderImage);
-            SendSimulateTouchEvent(Touch_Action_Move, (float)pos.X, (float)pos.Y);
+            SendSimulateTouchEvent(Touch_Action_Down, (float)pos.X, (float)pos.Y);
         }
 
         void renderDocer_KeyUp(object sender, KeyEventArgs e)

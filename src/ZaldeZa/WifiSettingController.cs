@@ -188,7 +188,7 @@ namespace ZaldeZa
             if (CurrentDongle != null)
             {
                 String URL = CurrentDongle.IP.Equals("192.168.49.1") ?
-                "http://192.168.49.1/cgi-bin/forget.cgi?interface=wlan0&ssid=" + wifi.Ssid : @"http://" + CurrentDongle.IP + @"/cgi-bin/forget.cgi?interface=wlan0&ssid=" + EnCodeURL(wifi.Ssid);
+                "http://192.168.49.1/cgi-bin/forget.cgi?interface=wlan0&ssid=" + EnCodeURL(wifi.Ssid) : @"http://" + CurrentDongle.IP + @"/cgi-bin/forget.cgi?interface=wlan0&ssid=" + EnCodeURL(wifi.Ssid);
                 strConnectWifi = WebResponse(URL, 5000);
                 if (null == strConnectWifi)
                     return false;
@@ -213,7 +213,7 @@ namespace ZaldeZa
                 return false;
             }
             String URL = CurrentDongle.IP.Equals("192.168.49.1") ?
-                  @"http://192.168.49.1/cgi-bin/disconnect.cgi?ssid=" + wifi.Ssid : @"http://" + CurrentDongle.IP + @"/cgi-bin/disconnect.cgi?ssid=" + EnCodeURL(wifi.Ssid);
+                  @"http://192.168.49.1/cgi-bin/disconnect.cgi?ssid=" + EnCodeURL(wifi.Ssid) : @"http://" + CurrentDongle.IP + @"/cgi-bin/disconnect.cgi?ssid=" + EnCodeURL(wifi.Ssid);
             strConnectWifi = WebResponse(URL, 3000);
             if (null == strConnectWifi)
                 return false;
@@ -338,7 +338,7 @@ namespace ZaldeZa
                 if (@"True" == result[0]["result"].ToString())
                 {
                     tmpresult = ConnectResult.success;
-                    if (!mWifiContextData.WifiSaveDevices.Contains(tmp))
+                    if (tmp != null && !mWifiContextData.WifiSaveDevices.Contains(tmp))
                     {
                         mWifiContextData.WifiSaveDevices.Add(tmp);
                     }

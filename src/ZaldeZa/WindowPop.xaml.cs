@@ -75,9 +75,11 @@ namespace ZaldeZa
                     // 启动一个新进程。
                     Process.Start(System.Windows.Forms.Application.StartupPath + "\\DongleUpGrade");
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // If the launch throws, the pop-up stays open and the instance stays set.
+                    // If the launch throws, the error is shown, and the pop-up stays open and the
+                    // instance stays set.
+                    MessageBox.Show(e.Message, "提示");
                     return;
                 }
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using Control;
 using Xunit;
 using ZaldeZa.DeviceUtil;
@@ -54,6 +55,23 @@ namespace ZaldeZa.Tests
             control.OnConnectNotifyInfo -= handler;
             Assert.Equal(Record(Dongle), Fields(device));
             Assert.Equal(new[] { Record(Dongle) }, notified.ConvertAll(Fields));
+        }
+
+        [Fact]
+        public void ReconnectWithinTheWaitGivesNoExpansion()
+        {
+            ControlServer.SetNetwork(Dongle);
+            SkyMediaControl control = SkyMediaControl.GetInstance();
+            control.connectDeviceByIp("127.0.0.2");
+            int expansions = 0;
+            OnExpansionNotifyInfo handler = () => expansions++;
+            control.OnExpansionNotifyInfo += handler;
+            control.disConnectDevice();
+            control.connectDeviceByIp("127.0.0.2");
+            // The disconnect waits up to five times 4 s for the device to come back.
+            Thread.Sleep(22000);
+            control.OnExpansionNotifyInfo -= handler;
+            Assert.Equal(0, expansions);
         }
 
         [Fact]

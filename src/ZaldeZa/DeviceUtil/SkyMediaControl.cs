@@ -21,8 +21,8 @@ namespace ZaldeZa.DeviceUtil
         public const int startscreen = 8;
 
         #region property
-        TransformDevice TmpCurrentDevice = null;
-        private TransformDevice CurrentDevice = null;//当前连接设备
+        volatile TransformDevice TmpCurrentDevice = null;
+        private volatile TransformDevice CurrentDevice = null;//当前连接设备
 
         OnPlayerNotifyInfo playerNotifyHandler;
         OnConnectNotifyInfo connectNotifyHandler;
@@ -539,11 +539,11 @@ namespace ZaldeZa.DeviceUtil
                     while (true)
                     {
                         ++count;
-                        if (count > 5 || CurrentDevice == TmpCurrentDevice)
+                        if (count > 5 || Equals(CurrentDevice, TmpCurrentDevice))
                             break;
                         Thread.Sleep(4000);
                     }
-                    if (TmpCurrentDevice != CurrentDevice)
+                    if (!Equals(TmpCurrentDevice, CurrentDevice))
                     {
                         TmpCurrentDevice = null;
                         OnExpansion_NotifyInfo();

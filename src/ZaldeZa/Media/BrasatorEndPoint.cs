@@ -45,6 +45,7 @@ namespace ZaldeZa.Media
                 }
                 catch { }
             }
+            cll.Close();
         }
 
         public void Search()
@@ -118,7 +119,7 @@ namespace ZaldeZa.Media
                                     OnReceiveCommandService(sender);
                                     break;
                                 case "TextInput":
-                                    OnReceiveAliveService(sender);
+                                    OnReceiveTextInputCtrl(sender);
                                     break;
                                 case "AliveService":
                                     OnReceiveAliveService(sender);

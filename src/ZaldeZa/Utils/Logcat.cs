@@ -6,7 +6,7 @@ namespace ZaldeZa.Utils
 {
     public class Logcat
     {
-        private static StreamWriter Writer;
+        private static TextWriter Writer;
 
         static Logcat()
         {
@@ -20,7 +20,8 @@ namespace ZaldeZa.Utils
                 // other programs open the file while it is held.
                 var outputStream = new FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite,
                                        System.IO.FileShare.ReadWrite);
-                Writer = new StreamWriter(outputStream);
+                // Synchronized, since each line is written from its own thread.
+                Writer = TextWriter.Synchronized(new StreamWriter(outputStream));
             }
             catch (Exception)
             {

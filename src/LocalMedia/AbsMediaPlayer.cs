@@ -69,7 +69,7 @@ namespace LocalMedia
 
         public void PlayOrPause()
         {
-            this.SkyControl.pushParseOrResume();
+            this.SkyControl.pushPauseOrResume();
         }
         
         public virtual void Next()

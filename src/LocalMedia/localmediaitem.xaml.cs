@@ -870,7 +870,7 @@ namespace LocalMedia
             new Thread(() =>
             {
                 initThread.Join();
-                SkyControl.pushParseOrResume();
+                SkyControl.pushPauseOrResume();
             })
             { IsBackground = true }.Start();
         }

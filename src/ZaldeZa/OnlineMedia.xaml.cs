@@ -592,7 +592,7 @@ namespace ZaldeZa
         {
             new Thread(() =>
             {
-                SkyControl.pushParseOrResume();
+                SkyControl.pushPauseOrResume();
             }).Start();
         }
 

@@ -84,7 +84,7 @@ namespace ZaldeZa.Tests
             OnPlayerNotifyInfo handler = info => infos.Add(info);
             control.OnPlayerNotifyInfo += handler;
             control.pushUnParsedVideo("a", "http://127.0.0.1/a.html");
-            control.pushParseOrResume();
+            control.pushPauseOrResume();
             control.OnPlayerNotifyInfo -= handler;
             Assert.Equal(2, infos.Count);
             Assert.True(infos[0].IsPlaying && !infos[0].IsPaused);

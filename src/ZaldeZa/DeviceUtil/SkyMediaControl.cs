@@ -312,7 +312,7 @@ namespace ZaldeZa.DeviceUtil
         /// <summary>
         /// 暂停/播放
         /// </summary>
-        public void pushParseOrResume() 
+        public void pushPauseOrResume() 
         {
             controlServer.PaurseorResume();
         }
@@ -431,21 +431,21 @@ namespace ZaldeZa.DeviceUtil
                     defarray[index] = definition[index];
                 }
 
-                String definationInfos = System.Text.Encoding.UTF8.GetString(defarray, 0, index);
-                String[] sourceSupported = definationInfos.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                int[] sourceSuppored = new int[sourceSupported.Length];
-                for (int i = 0; i < sourceSupported.Length; ++i)
+                String definitionInfos = System.Text.Encoding.UTF8.GetString(defarray, 0, index);
+                String[] sourceNames = definitionInfos.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                int[] supported = new int[sourceNames.Length];
+                for (int i = 0; i < sourceNames.Length; ++i)
                 {
-                    sourceSuppored[i] = -1;
+                    supported[i] = -1;
                 }
-                for (int i = 0; i < sourceSupported.Length; ++i)
+                for (int i = 0; i < sourceNames.Length; ++i)
                 {
-                    VideoDefinition definitionItem = (VideoDefinition)Enum.Parse(typeof(VideoDefinition), sourceSupported[i]);
-                    sourceSuppored[i] = (int)definitionItem;
+                    VideoDefinition definitionItem = (VideoDefinition)Enum.Parse(typeof(VideoDefinition), sourceNames[i]);
+                    supported[i] = (int)definitionItem;
                 }
 
                 if (qualityNotifyHandler != null)
-                    qualityNotifyHandler(currentHD, sourcecount, sourceSuppored);
+                    qualityNotifyHandler(currentHD, sourcecount, supported);
             }
             catch (Exception)
             {

@@ -72,7 +72,7 @@ namespace com.brasator.http
             }
             catch (Exception e)
             {
-                Logcat.FileLog(timestamp+"@Robin HttpConnection Connection : " + e.StackTrace.ToString());
+                Logcat.FileLog(timestamp+"@Robin HttpConnection Connection : " + e.StackTrace);
             }
             finally
             {

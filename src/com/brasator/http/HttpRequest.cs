@@ -75,11 +75,10 @@ this.client = client;
             if (!String.IsNullOrEmpty(rangeHeader))
             {
                 int equalsIndex = rangeHeader.IndexOf('=');
-                int firstheaderIndex = rangeHeader.IndexOf('-');
-                String startStr = rangeHeader.Substring(equalsIndex + 1, firstheaderIndex - equalsIndex - 1);
+                int dashIndex = rangeHeader.IndexOf('-');
+                String startStr = rangeHeader.Substring(equalsIndex + 1, dashIndex - equalsIndex - 1);
                 long start;
-                bool result = long.TryParse(startStr, out start);
-                if (!result)
+                if (!long.TryParse(startStr, out start))
                     return 0;
 
                 return start;

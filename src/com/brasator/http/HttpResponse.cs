@@ -89,10 +89,10 @@ namespace com.brasator.http
                 headerResponse.Append(header.Key).Append(": ").Append(header.Value).Append("\r\n");
             }
             headerResponse.Append("\r\n");
-            String format = headerResponse.ToString();
-            Logcat.FileLog("HttpResponse WriteHeader : "+format);
+            String headerText = headerResponse.ToString();
+            Logcat.FileLog("HttpResponse WriteHeader : "+headerText);
 
-            this.client.Send(Encoding.UTF8.GetBytes(format));
+            this.client.Send(Encoding.UTF8.GetBytes(headerText));
         }
         public void AddHeader(String key, String value)
         {

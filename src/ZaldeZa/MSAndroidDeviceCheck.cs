@@ -28,7 +28,7 @@ namespace ZaldeZa
         public const uint RockUsbPid = 0x292A;
         public const uint AdbUsbPid = 0x0010;
         private USBClassLibrary.USBClass mUSBUtils;
-        private static object obj = new object();
+        private static object locker = new object();
         #endregion
 
         #region 单例模式
@@ -51,7 +51,7 @@ namespace ZaldeZa
 
             // Creation happens under the lock, so concurrent callers share one instance, one
             // USBClass and one set of attach and remove handlers.
-            lock (obj)
+            lock (locker)
             {
                 if (instance == null)
                 {
@@ -161,13 +161,13 @@ namespace ZaldeZa
         /// <param name="msg"></param>
         /// <param name="wparam"></param>
         /// <param name="lparam"></param>
-        /// <param name="b"></param>
+        /// <param name="handled"></param>
         /// <returns></returns>
-        IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool b)
+        IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled)
         {
             //处理USB消息
-            mUSBUtils.ProcessWindowsMessage(msg, wparam, lparam, ref b);
-            // Returns zero for every message; whether it counts as handled is left to b.
+            mUSBUtils.ProcessWindowsMessage(msg, wparam, lparam, ref handled);
+            // Returns zero for every message; ProcessWindowsMessage sets whether it counts as handled.
             return IntPtr.Zero;
         }
         #endregion

@@ -12,13 +12,13 @@ namespace ZaldeZa
     public partial class WindowPop : Window
     {
         private const string InstanceName = "DongleUpGrade";
-        private static object obj = new object();
+        private static object locker = new object();
         MainWindow m_MainWindow = null;
         private Boolean UpGradeRun = false;
         private static WindowPop instance = null;
         public static WindowPop GetInstance()
         {
-            lock (obj)
+            lock (locker)
             {
                 if (instance == null)
                 {
@@ -57,10 +57,10 @@ namespace ZaldeZa
 
         private  void Btn_upgrade(object sender, RoutedEventArgs e)
         {
-            isUpGrade();
+            RunUpgrade();
         }
 
-        private void isUpGrade()
+        private void RunUpgrade()
         {
             if (m_MainWindow == null)
             {

@@ -31,21 +31,21 @@ namespace ZaldeZa.Media
         /// </summary>
         public static void InitLocalIP()
         {
-            var cll = new UdpClient();
+            var probe = new UdpClient();
             foreach (var ip in Dns.GetHostAddresses(Dns.GetHostName()).Where(x => x.AddressFamily == AddressFamily.InterNetwork))
             {
                 try
                 {
                     // Port 0 lets the system choose any free port. The bind only tests the
                     // address, so the client is closed right after.
-                    cll.Client.Bind(new IPEndPoint(ip, 0));
-                    cll.Close();
+                    probe.Client.Bind(new IPEndPoint(ip, 0));
+                    probe.Close();
                     LocalIP = ip;
                     break;
                 }
                 catch { }
             }
-            cll.Close();
+            probe.Close();
         }
 
         public void Search()
@@ -94,8 +94,7 @@ namespace ZaldeZa.Media
             // ignored.
             if (msg.Contains("command"))
             {
-                var cmmnd = msg["command"];
-                switch (cmmnd)
+                switch (msg["command"])
                 {
                     case "SQ":
                         OnSerched(sender);

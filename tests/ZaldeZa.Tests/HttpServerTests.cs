@@ -17,7 +17,7 @@ namespace ZaldeZa.Tests
     {
         private static string NewVideo(byte[] content)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "c1http" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "ZaldeZaHttp" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string path = Path.Combine(dir, "clip 1.mp4");
             File.WriteAllBytes(path, content);

@@ -31,7 +31,7 @@ namespace ZaldeZa.Tests
 
         private static string NewDir()
         {
-            return Path.Combine(Path.GetTempPath(), "c1store" + Guid.NewGuid().ToString("N"));
+            return Path.Combine(Path.GetTempPath(), "ZaldeZaStore" + Guid.NewGuid().ToString("N"));
         }
 
         [Fact]

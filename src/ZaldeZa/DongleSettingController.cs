@@ -65,7 +65,7 @@ namespace ZaldeZa
                         mView.Dispatcher.Invoke(new Action(() =>
                         {
                             inputpasswordwin = new InputPasswordWindow();
-                            entered = true==inputpasswordwin.Show(device.NAME,ref wifiPassword).GetValueOrDefault();
+                            entered = inputpasswordwin.Show(device.NAME,ref wifiPassword).GetValueOrDefault();
                         }));
                         // Only the dialog runs on the UI thread; the connect stays on this thread.
                         if (entered)
@@ -85,10 +85,10 @@ namespace ZaldeZa
         }
 
         //产生default模式的wifi密码
-        public string GetPassword(string password)
+        public string GetPassword(string ssid)
         {
-                password = password.Substring(password.Length - 4, 4);
-                long num = long.Parse(password) * long.Parse(password);
+                ssid = ssid.Substring(ssid.Length - 4, 4);
+                long num = long.Parse(ssid) * long.Parse(ssid);
                 if (num < 10000000)
                 {
                     num += 10000000;
@@ -130,7 +130,7 @@ namespace ZaldeZa
         }
 
 
-        public ConnectResult IsConnectInternet()
+        public ConnectResult ReconnectDongle()
         {
             
             //连接前断开之前的连接
@@ -138,7 +138,7 @@ namespace ZaldeZa
             
             Thread.Sleep(2000);
             TransformDevice newdevice = SkyMediaControl.GetInstance().connectDeviceByIp("192.168.49.1");
-            if ((newdevice != null)) {
+            if (newdevice != null) {
                 mDongleSettingData.CurrentDevice = newdevice;
                 return ConnectResult.success; 
             }
@@ -164,14 +164,14 @@ namespace ZaldeZa
               
                 foreach (WlanClient.WlanInterface wlanIface in client.Interfaces)
                 {
-                    Wlan.WlanAvailableNetwork[] availableNetList = wlanIface.GetAvailableNetworkList((Wlan.WlanGetAvailableNetworkFlags)0);
+                    Wlan.WlanAvailableNetwork[] availableNetList = wlanIface.GetAvailableNetworkList(0);
                     foreach (Wlan.WlanAvailableNetwork availableNet in availableNetList)
                     {
                         if (GetStringForSSID(availableNet.dot11Ssid) == ssid) //找到制定设备
                         {
                             if ((availableNet.flags & Wlan.WlanAvailableNetworkFlags.Connected) == Wlan.WlanAvailableNetworkFlags.Connected)
                             {
-                                return IsConnectInternet();
+                                return ReconnectDongle();
                             }
                             targetwifi = wlanIface;
                             break;
@@ -190,8 +190,7 @@ namespace ZaldeZa
                     if (targetwifi.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Infrastructure, ssid, 10000))
                     {
                         
-                        var connresult = IsConnectInternet();
-                        return connresult;
+                        return ReconnectDongle();
                     }
                     targetwifi.DeleteProfile(ssid);
                     return ConnectResult.nopassword;   

@@ -12,7 +12,6 @@ namespace ZaldeZa
         public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
             string itemValue = value as String;
-            BitmapImage bm = null;
 
             switch (itemValue)
             {
@@ -40,8 +39,7 @@ namespace ZaldeZa
                     break;
             }
 
-            bm = this.SignalStrengthThumb;
-            return bm;
+            return this.SignalStrengthThumb;
         }
         public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
         {

@@ -115,7 +115,6 @@ namespace ZaldeZa
             FindWifi = new List<WifiDevice>();
             String URL = dongledevice.IP.Equals("192.168.49.1") ?
                 @"http://192.168.49.1/cgi-bin/json_scan.cgi" : @"http://" + dongledevice.IP + @"/cgi-bin/json_scan.cgi";
-            FindWifi = new List<WifiDevice>();
             try
             {
                 FindWifi = JsonConvert.DeserializeObject<List<WifiDevice>>(WebResponse(URL, 10000));

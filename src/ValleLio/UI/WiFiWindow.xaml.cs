@@ -100,10 +100,10 @@ namespace ValleLio.UI
             Closed += (s,e) => {
                 Ins = null;
             };
-            Loaded += MgWifiSettingWindow_Loaded;
+            Loaded += WiFiWindow_Loaded;
         }
 
-        private void MgWifiSettingWindow_Loaded(object sender, RoutedEventArgs e)
+        private void WiFiWindow_Loaded(object sender, RoutedEventArgs e)
         {
             DataContext = this;
             GetCurrentSSID();

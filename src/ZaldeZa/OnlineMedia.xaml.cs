@@ -799,7 +799,7 @@ namespace ZaldeZa
                     // IsPlaying is assigned before MediaPlayingType, and each setter re-runs
                     // ControlBarVisibilityChange only when its value changes. The second
                     // assignment therefore re-evaluates the bar with both values current.
-                    IsPlaying = info.IsPlaying && ((byte)48 == info.MediaType || (byte)52 == info.MediaType);
+                    IsPlaying = info.IsPlaying && (48 == info.MediaType || 52 == info.MediaType);
                     MediaPlayingType = info.MediaType;
                     // IsPaused is set after IsPlaying, and both setters write play.Style. A paused
                     // state therefore ends with the play style even when IsPlaying just switched
@@ -1108,8 +1108,8 @@ namespace ZaldeZa
             ZaldeZa.DB.HistoryDB history = new ZaldeZa.DB.HistoryDB();
             try
             {
-                string item = JsonConvert.SerializeObject(list);
-                history.AddRecord(episodname, item, currentIndex);
+                string episodesJson = JsonConvert.SerializeObject(list);
+                history.AddRecord(episodname, episodesJson, currentIndex);
             }
             catch (System.Exception ex)
             {

@@ -75,7 +75,7 @@ namespace ZaldeZa
         /// <summary>
         /// Used as the subtype for the usage log that ToSingleMode writes when a session ends.
         /// </summary>
-        private string subtype="推送主屏";
+        private string subtype=UserTransformScreenType.MainScreen;
         public TransformScreenItem()
         {
             InitializeComponent();
@@ -99,7 +99,7 @@ namespace ZaldeZa
             {
                 ScreenChoose.IsOpen = false;
                 ScreenSolution.Update(true);
-                subtype = "推送主屏";
+                subtype = UserTransformScreenType.MainScreen;
                 PushScreen();
                 
             };
@@ -119,7 +119,7 @@ namespace ZaldeZa
                     if (System.Windows.Forms.Screen.AllScreens.Length <= 1)
                     {
                         ScreenMode(ZaldeZa.ScreenMode.Extend);
-                        subtype = "推送扩展屏";
+                        subtype = UserTransformScreenType.ExtendScreen;
                     }
                     ScreenSolution.Update(false);
                     this.Dispatcher.BeginInvoke(new Action(PushScreen), null);
@@ -181,7 +181,7 @@ namespace ZaldeZa
             else
             {
                 PushScreen();
-                subtype = "推送主屏";
+                subtype = UserTransformScreenType.MainScreen;
             }
         }
 
@@ -274,13 +274,13 @@ namespace ZaldeZa
             // sending.
             if (e.LeftButton != MouseButtonState.Pressed)
                 return;
-            Point pos = e.GetPosition((sender as IInputElement));
+            Point pos = e.GetPosition(sender as IInputElement);
             SendSimulateTouchEvent(Touch_Action_Move, (float)pos.X, (float)pos.Y);
         }
 
         void renderImage_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Point pos = e.GetPosition((sender as IInputElement));
+            Point pos = e.GetPosition(sender as IInputElement);
             SendSimulateTouchEvent(Touch_Action_Up, (float)pos.X, (float)pos.Y);
         }
 

@@ -125,8 +125,7 @@ namespace LocalMedia
 
         protected virtual bool checkExists(SkyMedia media)
         {
-            string filepath = media.FilePath;
-            return File.Exists(filepath);
+            return File.Exists(media.FilePath);
         }
 
         /// <summary>
@@ -135,42 +134,37 @@ namespace LocalMedia
         /// </summary>
         public void Play(SkyMedia media)
         {
-            ThreadStart ThreadStart = null;
-
             try
             {
                 if (media == null) return;
 
-                if (ThreadStart == null)
+                ThreadStart work = () =>
                 {
-                    ThreadStart = new ThreadStart(() =>
+                    if (checkExists(media))
                     {
-                        if (checkExists(media))
+                        if (httpServer != null)
                         {
-                            if (httpServer != null)
-                            {
-                                // The path is URL-encoded as UTF-8 so spaces, backslashes and
-                                // non-ASCII names survive inside the URL.
-                                string filepath = HttpUtility.UrlEncode(media.FilePath, System.Text.Encoding.UTF8);
-                                string url = httpServer.getUrl(TransformDevice.IsTv(CurrentDevice) ? CurrentDevice.IP : SkyControl.RemoteIP, filepath);
-                                this.push(media, url);
-                            }
-                            else
-                            {
-                                throw new ArgumentNullException("LocalMediaItem HttpServer is not started");
-                            }
+                            // The path is URL-encoded as UTF-8 so spaces, backslashes and
+                            // non-ASCII names survive inside the URL.
+                            string filepath = HttpUtility.UrlEncode(media.FilePath, System.Text.Encoding.UTF8);
+                            string url = httpServer.getUrl(TransformDevice.IsTv(CurrentDevice) ? CurrentDevice.IP : SkyControl.RemoteIP, filepath);
+                            this.push(media, url);
                         }
                         else
                         {
-                            if (media != null)
-                            {
-                                DeleteItem(media);
-                            }
+                            throw new ArgumentNullException("LocalMediaItem HttpServer is not started");
                         }
-                    });
-                }
+                    }
+                    else
+                    {
+                        if (media != null)
+                        {
+                            DeleteItem(media);
+                        }
+                    }
+                };
                 // Errors on the worker thread are ignored there, as the outer catch cannot see them.
-                Thread thread = new Thread(() => { try { ThreadStart(); } catch (Exception) { } });
+                Thread thread = new Thread(() => { try { work(); } catch (Exception) { } });
                 thread.IsBackground = true;
                 thread.Start();
             }

@@ -341,7 +341,6 @@ namespace LocalMedia
         //添加文件
         void AddFile(string[] files)
         {
-            MediaFileUtils mfu = new MediaFileUtils();
             if (ImageTab.IsChecked == true)
             {
                 AddImages(files);
@@ -364,7 +363,7 @@ namespace LocalMedia
                 MediaFileUtils mfu = new MediaFileUtils();
                 // Type 2 is audio. Items reach the view only when AddFiles returns a non-empty
                 // list.
-                List<String> list = mfu.AddFiles(files, 2);
+                List<String> list = mfu.AddFiles(files, (int)MediaDBType.Audio);
                 if (list != null && list.Count() > 0)
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
@@ -385,7 +384,7 @@ namespace LocalMedia
             {
                 MediaFileUtils mfu = new MediaFileUtils();
                 // Type 0 is video, the same code Media_Clear_Click uses.
-                List<String> list = mfu.AddFiles(files, 0);
+                List<String> list = mfu.AddFiles(files, (int)MediaDBType.Video);
                 if (list != null && list.Count() > 0)
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
@@ -405,7 +404,7 @@ namespace LocalMedia
             {
                 MediaFileUtils mfu = new MediaFileUtils();
                 // Type 1 is images.
-                List<String> list = mfu.AddFiles(files, 1);
+                List<String> list = mfu.AddFiles(files, (int)MediaDBType.Image);
                 if (list != null && list.Count() > 0)
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
@@ -464,7 +463,7 @@ namespace LocalMedia
             new Thread(() =>
             {
                 MediaFileUtils mfu = new MediaFileUtils();
-                if (mfu.AddFolder(folder, 0))
+                if (mfu.AddFolder(folder, (int)MediaDBType.Video))
                 {
                     IEnumerable<string> files = mfu.FilterVideo(folder);
                     if (files != null)
@@ -484,7 +483,7 @@ namespace LocalMedia
             new Thread(() =>
             {
                 MediaFileUtils mfu = new MediaFileUtils();
-                if (mfu.AddFolder(folder, 2))
+                if (mfu.AddFolder(folder, (int)MediaDBType.Audio))
                 {
                     IEnumerable<string> files = mfu.FilterAudio(folder);
                     if (files != null && audioViewMode != null)
@@ -503,7 +502,7 @@ namespace LocalMedia
             MediaFileUtils mfu = new MediaFileUtils();
             new Thread(() =>
             {
-                if (mfu.AddFolder(folder, 1))
+                if (mfu.AddFolder(folder, (int)MediaDBType.Image))
                 {
                     IEnumerable<string> files = mfu.FilterImages(folder);
                     if (files != null && files.Count() > 0 && imageViewMode != null)
@@ -531,9 +530,9 @@ namespace LocalMedia
                 SkyMedia m = item.DataContext as SkyMedia;
                 if (m != null)
                 {
-                    if (m == (System.Object)VideoListBox.SelectedItem)
+                    if (m == VideoListBox.SelectedItem)
                     {
-                        StopImageAutoPlay(false);
+                        SetImageAutoPlay(false);
                         InitVideoPlayer();
                         VideoPlayer.Play(m);
                         MediaType = local.media.viewmode.SkyMediaType.Video;
@@ -551,9 +550,9 @@ namespace LocalMedia
                 SkyMedia m = item.DataContext as SkyMedia;
                 if (m != null)
                 {
-                    if (m == (System.Object)AudioListBox.SelectedItem)
+                    if (m == AudioListBox.SelectedItem)
                     {
-                        StopImageAutoPlay(false);
+                        SetImageAutoPlay(false);
                         InitAudioPlayer();
                         AudioPlayer.Play(m);
                         MediaType = local.media.viewmode.SkyMediaType.Audio;
@@ -573,7 +572,7 @@ namespace LocalMedia
                 SkyMedia m = item.DataContext as SkyMedia;
                 if (m != null)
                 {
-                    if (m == (System.Object)_itemsControl.SelectedItem)
+                    if (m == _itemsControl.SelectedItem)
                     {
                         InitImagePlayer();
                         ImagePlayer.Play(m);
@@ -637,13 +636,13 @@ namespace LocalMedia
         {
             // Toggles auto play; the new value drives both the player and the button style.
             IsAutoPlayer = !IsAutoPlayer;
-            StopImageAutoPlay(IsAutoPlayer);
+            SetImageAutoPlay(IsAutoPlayer);
         }
         /// <summary>
         /// Sets auto play to the given value, so passing true starts it, and keeps the image_play
         /// button style in step.
         /// </summary>
-        void StopImageAutoPlay(bool isAutoPlay)
+        void SetImageAutoPlay(bool isAutoPlay)
         {
             InitImagePlayer();
             (ImagePlayer as SkyImagePlayer).AutoPlay(isAutoPlay);
@@ -729,39 +728,38 @@ namespace LocalMedia
             int type = 0;
             if (ImageTab.IsChecked == true)
             {
-                type = 1;
+                type = (int)MediaDBType.Image;
                 imageViewMode.Clear();
             }
             else if (AudioTab.IsChecked == true)
             {
-                type = 2;
+                type = (int)MediaDBType.Audio;
                 audioViewMode.Clear();
             }
             else if (VideoTab.IsChecked == true)
             {
-                type = 0;
+                type = (int)MediaDBType.Video;
                 videoViewMode.Clear();
             }
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += new DoWorkEventHandler((object s, DoWorkEventArgs arg) =>
             {
                 MediaDB mdb = new MediaDB();
-                bool res = mdb.ClearMedia(type);
-                arg.Result = res;
+                arg.Result = mdb.ClearMedia(type);
             });
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object o, RunWorkerCompletedEventArgs arg) =>
             {
                 // A failed clear leaves the stored items, so the list is filled from the store again.
                 if (arg.Error == null)
                     return;
-                if (type == 1)
+                if (type == (int)MediaDBType.Image)
                 {
                     BackgroundWorker loader = new BackgroundWorker();
                     loader.DoWork += new DoWorkEventHandler(worker_DoWork);
                     loader.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
                     loader.RunWorkerAsync();
                 }
-                else if (type == 2)
+                else if (type == (int)MediaDBType.Audio)
                     LoadAudios();
                 else
                     LoadVideos();
@@ -857,7 +855,7 @@ namespace LocalMedia
         {
             if (isPlaying)//正在播放
             {
-                PlayOrResume();
+                PauseOrResume();
             }
             else
             {
@@ -865,7 +863,7 @@ namespace LocalMedia
             }
         }
 
-        private void PlayOrResume()
+        private void PauseOrResume()
         {
             new Thread(() =>
             {
@@ -916,7 +914,7 @@ namespace LocalMedia
         void VideoListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             MediaType = SkyMediaType.Video;
-            StopImageAutoPlay(false);
+            SetImageAutoPlay(false);
                 InitVideoPlayer();
                 VideoPlayer.Play((sender as ListBox).SelectedIndex);
                 IsPlaying = true;
@@ -931,7 +929,7 @@ namespace LocalMedia
         void AudioListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             MediaType = local.media.viewmode.SkyMediaType.Audio;
-            StopImageAutoPlay(false);
+            SetImageAutoPlay(false);
             InitAudioPlayer();
                 AudioPlayer.Play((sender as ListBox).SelectedIndex);
                 IsPlaying = true;
@@ -1007,8 +1005,7 @@ namespace LocalMedia
         {
             MediaFileUtils mfu = new MediaFileUtils();
             //获取本地图片列表
-            List<string> res = mfu.GetImages();
-            e.Result = res;
+            e.Result = mfu.GetImages();
         }
         /// <summary>
         /// This runs on the UI thread, because the worker was started from the UI thread.
@@ -1107,8 +1104,7 @@ namespace LocalMedia
         private void audioLoader_DoWork(object sender, DoWorkEventArgs e)
         {
             MediaFileUtils mfu = new MediaFileUtils();
-            List<string> res = mfu.GetAudios();
-            e.Result = res;
+            e.Result = mfu.GetAudios();
         }
 
         /// <summary>

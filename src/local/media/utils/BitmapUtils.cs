@@ -7,26 +7,26 @@ namespace local.media.utils
 {
     public class BitmapUtils
     {
-        public static void AnticlockwiseRotate(string orgin)
+        public static void AnticlockwiseRotate(string path)
         {
-            RotateAndSave(orgin, -90);
+            RotateAndSave(path, -90);
         }
 
-        public static void ClockwiseRotate(string orgin)
+        public static void ClockwiseRotate(string path)
         {
-            RotateAndSave(orgin, 90);
+            RotateAndSave(path, 90);
         }
 
         /// <summary>
         /// Rotates the image in place by overwriting the same file. Any failure is swallowed.
         /// </summary>
-        public static void RotateAndSave(string orgin, int angle)
+        public static void RotateAndSave(string path, int angle)
         {
             try
             {
                 // The bitmap is fully decoded and its read stream closed before File.WriteAllBytes
                 // reopens the same path for writing.
-                BitmapImage sourceBitmap = LoadBitmap(orgin);
+                BitmapImage sourceBitmap = LoadBitmap(path);
 
                 TransformedBitmap newbitmap = new TransformedBitmap();
                 newbitmap.BeginInit();
@@ -35,21 +35,21 @@ namespace local.media.utils
                 newbitmap.Transform = new System.Windows.Media.RotateTransform(angle);
                 newbitmap.EndInit();
 
-                BitmapEncoder encoder = EncoderFactory.GetBitmapDecoder(orgin);
+                BitmapEncoder encoder = EncoderFactory.GetBitmapEncoder(path);
                 encoder.Frames.Add(BitmapFrame.Create(newbitmap));
 
                 // Encoded in memory first, so a failing encoder leaves the file as it was.
                 MemoryStream memoryStream = new MemoryStream();
                 encoder.Save(memoryStream);
-                File.WriteAllBytes(orgin, memoryStream.ToArray());
+                File.WriteAllBytes(path, memoryStream.ToArray());
             }
             catch (Exception) { }  
         }
 
-        private static BitmapImage LoadBitmap(string orgin)
+        private static BitmapImage LoadBitmap(string path)
         {
             BitmapImage sourceBitmap = null;
-            using (FileStream stream = new FileStream(orgin, FileMode.Open, FileAccess.Read))
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 sourceBitmap = new BitmapImage();
                 sourceBitmap.BeginInit();

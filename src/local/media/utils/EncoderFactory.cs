@@ -8,7 +8,7 @@ namespace local.media.utils
         /// <summary>
         /// 按文件的实际格式给出保存用的编码器（png、jpg、bmp、gif、tiff）；没有编码器的格式（如 ico）抛出异常
         /// </summary>
-        public static BitmapEncoder GetBitmapDecoder(string path)
+        public static BitmapEncoder GetBitmapEncoder(string path)
         {
             using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {

@@ -197,11 +197,10 @@ namespace local.media.utils
         {
             // GetFiles runs eagerly inside the try, so a scan failure returns null. The Where
             // filter is lazy and runs when the caller enumerates, outside this try.
-            IEnumerable<string> files;
             try
             {
                 var collection = Directory.GetFiles(path, "*.*", SearchOption.AllDirectories);
-                files = collection.Where((f) =>
+                return collection.Where((f) =>
                 {
                     bool isMatch = false;
                     switch (type)
@@ -214,7 +213,6 @@ namespace local.media.utils
                     }
                     return isMatch;
                 });
-                return files;
             }
             catch (Exception) { }
 
